@@ -24,9 +24,9 @@ internal class AdditionInfoComboBox: Teldetix.Controls.ComboBoxWin8
 
 	protected override void OnPreviewKeyDown(KeyEventArgs e)
 	{
-		// The base handler runs only when the lambda returns true, which happens for Return and
-		// Up/Down with the drop-down closed; every other key path returns false and skips it.
-		if (AddIn.ExecSafe(() =>
+		// The lambda returns true when it handled the key itself. Only otherwise does the base
+		// ComboBox handler run.
+		if (!AddIn.ExecSafe(() =>
 		{
 			if (!this.IsDropDownOpen && this._textBox != null)
 			{

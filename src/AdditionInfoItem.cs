@@ -20,7 +20,7 @@ namespace Teldetix.Ntable.MainWizard {
 				var dict = new Dict(mainWizardEngine);
 				_dictionary[mainWizardEngine] = dict;
 
-		        LangResource.Changed += () => OnDictionaryChanged(mainWizardEngine, dict.List);
+		        LangResource.Changed += () => DictionaryChanged?.Invoke(mainWizardEngine, dict.List);
 	        }
 
 			var goodDictionary = _dictionary[mainWizardEngine];

@@ -156,6 +156,7 @@ namespace Teldetix.Ntable.MainWizard
 
         void ImportBatteryProc(List<string[]> selection, QuestionSkeleton skeleton)
         {
+            skeleton.QuestionText.Text = selection[0][TextColumn].Replace(selection[0][VarColumn], "").Trim(' ', '(', ')', '\t');
             var singleVar = selection[0][VarColumn];
             // The rows of the first variable form the value list, and each later variable is taken
             // to repeat it, so the item count is the row count divided by this number.
@@ -168,15 +169,20 @@ namespace Teldetix.Ntable.MainWizard
 
             for (int i = 0; i < selection.Count;)
             {
-                // This inner loop only breaks out of itself and changes nothing; an item is added
-                // whatever its rows hold.
-                for (int j = 0; j < singleCount; j++)
+                // The item ends the question unless its rows repeat the first variable's value list.
+                bool same = i + singleCount <= selection.Count;
+                for (int j = 0; same && j < singleCount; j++)
                 {
                     if (selection[j][ValueColumn] != selection[i + j][ValueColumn] &&
                         selection[j][CodeColumn] != selection[i + j][CodeColumn])
                     {
-                        break;
+                        same = false;
                     }
+                }
+
+                if (!same)
+                {
+                    break;
                 }
 
                 query.Entries.Add(new QuerySkeleton.Entry
@@ -263,6 +269,7 @@ namespace Teldetix.Ntable.MainWizard
 
         void FillValues(List<string[]> block, ValuesSkeleton skeleton)
         {
+            skeleton.Entries.Clear();
             foreach (var row in block)
             {
                 skeleton.Entries.Add(new ValuesSkeleton.Entry

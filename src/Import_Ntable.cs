@@ -305,9 +305,6 @@ namespace Teldetix.Ntable.MainWizard
 
                         skeleton.Query.Range_Multiple = new FieldSkeleton() { Text = Variables[0][TypeRangeColumn] };
 
-                        // This check is always true here, because Range_Multiple has just been
-                        // assigned. As a result, SetRangeForMultipleIfNeed always returns at once
-                        // when called from this branch.
                         if (skeleton.Query.Range_Multiple != null)
                         {
                             string val = skeleton.Query.Range_Multiple.Text;
@@ -438,7 +435,7 @@ namespace Teldetix.Ntable.MainWizard
             /// </summary>
             private void SetRangeForMultipleIfNeed(QuestionSkeleton skeleton)
             {
-                if (skeleton.Query.Range_Multiple != null)
+                if (skeleton.Query.Range_Multiple != null && !skeleton.Query.Range_Multiple.Text.IsNullOrWhiteSpace())
                     return;
 
                 // When both values are set and equal, the count and ignore values cannot be told

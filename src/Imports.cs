@@ -37,7 +37,7 @@ namespace Teldetix.Ntable.MainWizard
             var result = import.Import(skeleton);
             // Questions with no Query add no columns, so only columns that were really imported
             // get coloured.
-            if (_mainWizardEngine.SourceSettings.ImportMarkingIsBackgroundColorEnabled)
+            if (result != null && _mainWizardEngine.SourceSettings.ImportMarkingIsBackgroundColorEnabled)
                 _mainWizardEngine.Tabulation.MarkImportedRawdata(result.SelectMany(s => s.Query?.Entries.Select(e => e.Column.Text) ?? new string[0]).ToArray(),
                     _mainWizardEngine.SourceSettings.ImportMarkingBackgroundColor);
             return result;

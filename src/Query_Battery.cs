@@ -165,13 +165,13 @@ namespace Teldetix.Ntable.MainWizard
             get
             {
                 var rangeMsg = Range.DataStatus.Message;
-                // With no message, or only the empty-range message, the first item's data spread
+                // With no message, or only the empty-range message, the current item's data spread
                 // is shown as a hint.
                 if (rangeMsg == null || rangeMsg == "Empty argument")
                 {
                     if (Items.Count > 0)
                     {
-                        var minMax = Items[0].MinMax;
+                        var minMax = CurrentItem?.MinMax;
                         if (!minMax.IsNullOrEmpty())
                         {
                             rangeMsg = string.Format("Max. spread of data for this question: {0}",minMax);

@@ -395,6 +395,9 @@ namespace Teldetix.Ntable.MainWizard
                 return;
             }
 
+            // Invalidates the cached cell locations before BaseAbs changes.
+            _locationsOfAllBaseCells = null;
+
             // Without the Valid? column no basis can be counted, so the error is shown on
             // BasisRange.
             if (!_mainWizardEngine.HasValidColumn)
@@ -428,8 +431,6 @@ namespace Teldetix.Ntable.MainWizard
                 return;
             }
 
-            // Invalidates the cached cell locations before BaseAbs changes.
-            _locationsOfAllBaseCells = null;
 
             try
             {
@@ -499,38 +500,49 @@ namespace Teldetix.Ntable.MainWizard
 
         public void CopyExcelSelection()
         {
+            // The rows are read before the items are removed, so a failed or empty selection
+            // leaves the query as it was.
+            var rows = _mainWizardEngine.GetValuesRowsFromExcel();
+            if (rows.Count == 0)
+            {
+                return;
+            }
+
             // Calculation is held off while items are rebuilt so each Add does not trigger a
             // recalculation with a partial list.
             _inited = false;
 
-            // Every item is removed first, so if the selection has no rows the step ends with no
-            // items and AddItem cannot be used afterwards.
             ClearItems();
-            foreach (var r in _mainWizardEngine.GetValuesRowsFromExcel())
+            try
             {
-                var item = new QueryItem_Multiple(_mainWizardEngine, ValueToCountRange, Restriction);
-                // Row cells are read by position: 0 is a fallback column, 1 the label, 2 a basis
-                // query whose part before the first "(" is taken as the column.
-                item.Label.SetValue = r[1].Text;
-
-                var basisQuery = r[2].Text;
-
-                if (!string.IsNullOrEmpty(basisQuery))
+                foreach (var r in rows)
                 {
-                    item.Column.SetValue = basisQuery.Contains("(") ? basisQuery.Split('(')[0].Trim() : basisQuery;
-                }
-                else
-                {
-                    item.Column.SetValue = r[0].Text;
-                }
+                    var item = new QueryItem_Multiple(_mainWizardEngine, ValueToCountRange, Restriction);
+                    // Row cells are read by position: 0 is a fallback column, 1 the label, 2 a basis
+                    // query whose part before the first "(" is taken as the column.
+                    item.Label.SetValue = r[1].Text;
 
-                Items.Add(item);
+                    var basisQuery = r[2].Text;
+
+                    if (!string.IsNullOrEmpty(basisQuery))
+                    {
+                        item.Column.SetValue = basisQuery.Contains("(") ? basisQuery.Split('(')[0].Trim() : basisQuery;
+                    }
+                    else
+                    {
+                        item.Column.SetValue = r[0].Text;
+                    }
+
+                    Items.Add(item);
+                }
+            }
+            finally
+            {
+                _inited = true;
             }
 
-            _inited = true;
-            // The items were added while calculation was off and never computed their counts, so
-            // the percentages here are based on stale or missing Abs values.
-            RecalculatePercentsAndTotal();
+            // Items were added with calculation off, so run the full recalculation now.
+            Recalculate();
         }
 
         private void ClearItems()

@@ -153,6 +153,7 @@ namespace Teldetix.Ntable.MainWizard
                     try
                     {
                         Abs = Calculate(Range.Value).Result1;
+                        Range.IsIncorrect = false;
                     }
                     catch (Exception e)
                     {

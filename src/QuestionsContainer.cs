@@ -348,6 +348,7 @@ namespace Teldetix.Ntable.MainWizard {
                     }
                 }
 
+                CheckNumberUniq();
                 NotifyAll();
             }
             catch {
@@ -374,6 +375,7 @@ namespace Teldetix.Ntable.MainWizard {
 
                 Add(newQuestion, setCurrent: false, notify: true);
             }
+            CheckNumberUniq();
             // Saved right after import so new questions survive a restart.
             Save();
             // Setting the first question current and then clearing it for multi-imports runs the
@@ -408,6 +410,7 @@ namespace Teldetix.Ntable.MainWizard {
 
             Questions.Insert(index, newQuestion);
             CurrentQuestion = newQuestion;
+            CheckNumberUniq();
         }
 
         private bool _isAuthenticated;

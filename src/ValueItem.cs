@@ -39,6 +39,7 @@ namespace Teldetix.Ntable.MainWizard
             // The initializer runs before any handler is attached to Code, so setting the code
             // here triggers no range analysis.
             Code = new SmartTextField {SetValue = skeleton.Code};
+            Code.ValueChanged += OnCodeValueChanged;
             CodeBold = skeleton.CodeBold;
             CodeItalic = skeleton.CodeItalic;
             Range.LoadFromSkeleton(skeleton.Range);
