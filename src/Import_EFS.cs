@@ -1,5 +1,4 @@
 using Teldetix.Contracts.Questions;
-using Teldetix.Errors;
 using Teldetix.Utils;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Teldetix.Contracts;
 using Teldetix.Contracts.Questions;
 
 namespace Teldetix.Ntable.MainWizard

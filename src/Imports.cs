@@ -1,6 +1,5 @@
 using System.Linq;
 using Teldetix.Ntable.Errors;
-using Teldetix.Contracts;
 using Teldetix.Contracts.Questions;
 
 namespace Teldetix.Ntable.MainWizard

@@ -1,33 +1,16 @@
-using Common.Utils;
-using Common.Utils.Execution;
 using Common.Wpf.WizardMVVM;
-using Common.Office.Excel.Functions;
-using Common.Office.Excel;
 using Microsoft.Win32;
 using Teldetix.Contracts.Questions;
-using Teldetix.Errors;
-using Teldetix.MainWizard.View;
-using Teldetix.MainWizard.ViewModel;
-using Teldetix.Ntable.QuestionBank;
-using Teldetix.Ntable.QuestionBank.Formatting.Model;
-using Teldetix.Ntable.QuestionBank.View;
-using Teldetix.Ntable.QuestionBank.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Teldetix.Ntable.MainWizard.Properties;
 using System.IO.Packaging;
-using Ntable.Common.Data;
-using Ntable.Common.Constants;
-using Teldetix.Cs;
 
 namespace Teldetix.Ntable.MainWizard
 {
-    using Teldetix.Ntable.QuestionBank.Formatting.Converter;
     using System.Drawing;
-    using Common.Office.Excel.Displayables.Dialogs;
 
     /// <summary>
     /// The values are bit flags, and SubQuestionAndOverview is the combination of both, value 3.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Teldetix.Contracts;
 
 namespace Teldetix.Ntable.MainWizard
 {

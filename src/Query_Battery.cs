@@ -3,16 +3,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Teldetix;
-using Teldetix.Screaner.Common;
 using Teldetix.Contracts.Questions;
 using Teldetix.Ntable.MainWizard;
-using Teldetix.Ntable.Common.AddIn;
-using static Teldetix.Ntable.Common.Logic.Helpers;
-using Teldetix.Ntable.Common.Logic;
-using Teldetix.Ntable.Common.Model.Tabulation;
-using Teldetix.Ntable.Common.Pof.TabulationForm.Structure;
-using Teldetix.Ntable.Common.Temp;
-using TabulationMemory = Teldetix.Ntable.Common.Model.Tabulation.TabulationMemory;
 
 namespace Teldetix.Ntable.MainWizard
 {

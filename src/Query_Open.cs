@@ -1,4 +1,3 @@
-using GongSolutions.Wpf.DragDrop.Utilities;
 using Teldetix;
 using Teldetix.Contracts.Questions;
 using System;
@@ -43,6 +42,22 @@ namespace Teldetix.Ntable.MainWizard
             SelectedColumnsDataStatus.Message = "Please, choose columns";
 
             _inited = true;   
+        }
+
+        /// <summary>
+        /// _inited is cleared while the fields load, so each loaded field does not trigger its own
+        /// calculation. Recalculate then runs once if requested.
+        /// </summary>
+        public Query_Open(IMainWizardEngine mainWizardEngine, Teldetix.Contracts.Questions.QuerySkeleton skeleton, bool recalculate = true) : this(mainWizardEngine)
+        {
+            _inited = false;
+            SelectedColumns = skeleton.Entries.Select(e => e.Column.Text).ToArray();
+            Range.LoadFromSkeleton(skeleton.Range_Open);
+            Restriction.Query.SetValue = skeleton.Restriction;
+            _skeleton = skeleton.Clone();
+            _inited = true;
+            if (recalculate)
+                Recalculate();
         }
 
         private Teldetix.Contracts.Questions.QuerySkeleton _skeleton;

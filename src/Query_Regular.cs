@@ -1,6 +1,4 @@
-using Teldetix.Tabulation;
 using System;
-using Teldetix.Wpf.Utils;
 
 namespace Teldetix.Ntable.MainWizard
 {

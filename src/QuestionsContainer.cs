@@ -100,7 +100,7 @@ namespace Teldetix.Ntable.MainWizard {
             Func<Question, int, Question> doSingleCopy = (question, indexToInsert) => {
                                                              _skipNotifyAll = true;
                                                              try {
-                                                                 var newQuestion = new Question(_mainWizardEngine, question.Skeleton, isNew: true);
+                                                                 var newQuestion = new Question(_mainWizardEngine, question.Skeleton, recalculate: true);
                                                                  newQuestion.IsCurrentChanged  += OnItemIsCurrentChanged;
                                                                  newQuestion.IsSelectedChanged += OnItemIsSelectedChanged;
                                                                  newQuestion.QuestionNumber.ValueChanged += OnItemQuestionNumberChanged;
@@ -338,7 +338,7 @@ namespace Teldetix.Ntable.MainWizard {
                 var container = UtilSerialization.DeserializeDataContract<QuestionContainerSkeleton>(savedSkeleton);
                 foreach (var skeleton in container.Questions) {
                     try {
-                        var newItem = new Question(_mainWizardEngine, skeleton, isNew: false) {ShowQuestionTypeDropDownOnLoad = false};
+                        var newItem = new Question(_mainWizardEngine, skeleton, recalculate: false) {ShowQuestionTypeDropDownOnLoad = false};
                         // Restored questions do not become current and do not refresh one by one.
                         // A single NotifyAll follows the loop.
                         Add(newItem, setCurrent: false, notify: false);
@@ -357,7 +357,7 @@ namespace Teldetix.Ntable.MainWizard {
         }
 
         public void Import() {
-            var newSkeletons = Imports.Import(oldSkeleton: null);
+            var newSkeletons = Imports.Import(skeleton: null);
             if (newSkeletons == null || newSkeletons.Length == 0) { return; }
             
             Question firstItem = null;
@@ -365,7 +365,7 @@ namespace Teldetix.Ntable.MainWizard {
             var impoType = _mainWizardEngine.SourceSettings.GetSelectedImportType();
 
             foreach (var skeleton in newSkeletons) {
-                var newQuestion = new Question(_mainWizardEngine, skeleton, isNew: true);
+                var newQuestion = new Question(_mainWizardEngine, skeleton, recalculate: true);
 
                 // The type drop-down is hidden on load when importing several questions, or when
                 // the import type is SourceAndOptions and the question's type is already known.
@@ -394,7 +394,7 @@ namespace Teldetix.Ntable.MainWizard {
             if (newSkeletons == null || newSkeletons.Length == 0 || newSkeletons[0] == null) { return; }
             var newSkeleton = newSkeletons[0];
 
-            var newQuestion = new Question(_mainWizardEngine, newSkeleton, isNew: true);
+            var newQuestion = new Question(_mainWizardEngine, newSkeleton, recalculate: true);
 
             // The index is read before removal so the replacement takes the old position. The old
             // question's handlers are not detached here.

@@ -9,7 +9,6 @@ namespace Teldetix.Ntable.MainWizard
 
     using GongSolutions.Wpf.DragDrop;
 
-    using Teldetix.Ntable.Common;
     using Teldetix.Wpf;
 
     /// <summary>

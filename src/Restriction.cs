@@ -1,5 +1,4 @@
 using System;
-using Teldetix.Ntable.MainWizard.Engine;
 
 namespace Teldetix.Ntable.MainWizard
 {

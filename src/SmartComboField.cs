@@ -1,5 +1,4 @@
 using Teldetix.Contracts.Questions;
-using Teldetix.Ntable.MainWizard.Engine;
 
 namespace Teldetix.Ntable.MainWizard
 {

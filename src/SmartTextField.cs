@@ -1,6 +1,5 @@
 using System;
 using Teldetix.Contracts.Questions;
-using Teldetix.Ntable.MainWizard.Engine;
 
 namespace Teldetix.Ntable.MainWizard
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Teldetix.Contracts.Questions;
-using Teldetix.Ntable.MainWizard.Engine;
 
 namespace Teldetix.Ntable.MainWizard
 {
@@ -79,6 +78,8 @@ namespace Teldetix.Ntable.MainWizard
         private static readonly Regex _oneValRegex = new Regex(@"\d+", RegexOptions.Compiled);
 
         private static readonly Regex _valWithSpaceRegex = new Regex(@"\d+ \d+", RegexOptions.Compiled);
+
+        private static readonly Regex _twoValRegex = new Regex(@"(\d+)\s*(?:-|\u2013|to)\s*(\d+)", RegexOptions.Compiled);
 
         public SmartTextField Code { get; }
 

@@ -1,0 +1,11 @@
+namespace Teldetix.WpfDataGrid
+{
+    /// <summary>
+    /// Editing state of a sheet range.
+    /// </summary>
+    public enum EditingStatus
+    {
+        Protected,
+        ChartsheetProtected
+    }
+}
