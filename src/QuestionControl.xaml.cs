@@ -94,5 +94,33 @@ namespace Teldetix.Ntable.MainWizard
             // Collapsing the expander calls Approve on the question.
             AddIn.ExecIfPossibleSafeNoMessages(this.Question.Approve);
         }
+
+        /// <summary>
+        /// Handles the Click event of the ButtonAdditionInfoPlus control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
+        private void ButtonAdditionInfoPlus_Click(object sender, RoutedEventArgs e)
+        {
+            AddIn.ExecIfPossibleSafeNoMessages(
+                delegate
+                    {
+                        ((sender as FrameworkElement)?.DataContext as AdditionInfoItem)?.AddNewItemAfterThis();
+                    });
+        }
+
+        /// <summary>
+        /// Handles the Click event of the ButtonAdditionInfoTrash control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
+        private void ButtonAdditionInfoTrash_Click(object sender, RoutedEventArgs e)
+        {
+            AddIn.ExecIfPossibleSafeNoMessages(
+                delegate
+                    {
+                        ((sender as FrameworkElement)?.DataContext as AdditionInfoItem)?.Remove();
+                    });
+        }
     }
 }
