@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Teldetix.Example
+{
+    public partial class App : Application
+    {
+    }
+}
