@@ -35,6 +35,8 @@ namespace Teldetix.Example
 
             var panel = new MainWizardControl(engine.WorkbookName);
             panel.Init(engine);
+            Title = panel.Title;
+            panel.TitleChanged += title => Title = title;
             Content = panel;
         }
     }
