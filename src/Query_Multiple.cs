@@ -541,8 +541,7 @@ namespace Teldetix.Ntable.MainWizard
                 _inited = true;
             }
 
-            // Items were added with calculation off, so run the full recalculation now.
-            Recalculate();
+            RecalculatePercentsAndTotal();
         }
 
         private void ClearItems()
