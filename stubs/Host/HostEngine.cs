@@ -21,7 +21,7 @@ namespace Teldetix.Host
         private readonly RawDataTabulation _tabulation;
         private bool _doNotSendRawDataChanges;
         private bool _rawDataChangePending;
-        private bool _isAuthenticated = true;
+        private bool _isAuthenticated;
         private string _workbookName = "Workbook";
 
         public HostEngine(Workbook workbook, HostSettings settings = null)
@@ -86,6 +86,10 @@ namespace Teldetix.Host
             }
         }
 
+        /// <summary>
+        /// No sign-in service stands behind the stand-in: it starts signed out, and only a caller
+        /// that sets it signs in.
+        /// </summary>
         public bool IsAuthenticated
         {
             get => _isAuthenticated;
