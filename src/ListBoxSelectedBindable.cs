@@ -48,8 +48,8 @@ namespace Teldetix.Ntable.MainWizard
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             // Adds the bound items to the current selection without clearing what is already
-            // selected; a null array would throw in the loop.
-            if (e.Property == BindableSelectedItemsProperty && !_flag_OnPropertyChanged)
+            // selected; a null array adds nothing.
+            if (e.Property == BindableSelectedItemsProperty && !_flag_OnPropertyChanged && BindableSelectedItems != null)
             {
                 _flag_SelectionChanged = true;
                 try
