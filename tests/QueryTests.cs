@@ -262,11 +262,13 @@ namespace MainWizard.Tests
         {
             var engine = Data.Engine("M1,M2\n1,0\n0,1\n1,\n,\n");
             var query = Multiple(new Question(engine) { IsCurrent = true }, "M1", "M2");
+            query.BasisRange.TurnOnAutoFill();
             Assert.Null(query.BaseAbs);
 
             engine.CreateValidColumn();
 
             Assert.False(query.BasisRange.IsIncorrect);
+            Assert.Null(query.BasisRange.DataStatus.Message);
             Assert.Equal(3, query.BaseAbs);
         }
     }

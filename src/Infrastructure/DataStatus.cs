@@ -162,7 +162,7 @@ namespace Teldetix
                 return;
             }
             _status = status;
-            if (status < StatusTypes.Warning)
+            if (status < StatusTypes.Error)
             {
                 Message = null;
             }
