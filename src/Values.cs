@@ -488,6 +488,7 @@ namespace Teldetix.Ntable.MainWizard
                     item.Label.SetValue = spaceIndent + item.Label.Value.Trim();
                 }
             }
+            FillRangesForOpen();
         }
 
         /// <summary>

@@ -186,7 +186,7 @@ namespace MainWizard.Tests
             {
                 new[] { "*", "Positive", "1 to 2" },
                 new[] { "1", "Good" },
-                new[] { "**", "Very positive", "2 to 2" },
+                new[] { "**", "Very positive" },
                 new[] { "2", "Great" },
                 new[] { "99", "Don't know" },
                 new[] { "5", "Other" }
@@ -197,6 +197,9 @@ namespace MainWizard.Tests
 
             Assert.Equal(new[] { "Positive", "  Good", "  Very positive", "    Great", "Don't know", "Other", null },
                 values.Items.Select(i => i.Label.Value));
+            Data.WaitFor(() => values.Items[2].Abs == 2);
+            Assert.Equal("2 to 2; 5 to 5", values.Items[2].Range.Value);
+            Assert.Equal(2, values.Items[2].Abs);
         }
     }
 }
