@@ -20,8 +20,8 @@ namespace Teldetix.Ntable.MainWizard
         private bool _needRecalcultionAfterRawDataChanged;
         private volatile bool _isSelected;
         /// <summary>
-        /// Both Single and Quantity display as this string. Picking it in the drop-down always sets
-        /// Single.
+        /// Both Single and Quantity display as this string. Picking it in the drop-down sets Single
+        /// unless the type is Quantity already.
         /// </summary>
         private const string Regular = "Single/Quantity";
         private const string Battery = "Matrix";
@@ -242,6 +242,7 @@ namespace Teldetix.Ntable.MainWizard
                 if (QueryForBase != null)
                 {
                     skeleton.Query = QueryForBase.Skeleton;
+                    skeleton.Query.Type = Type;
                 }
                 foreach (var item in AdditionInfo.Items)
                 {
@@ -479,7 +480,7 @@ namespace Teldetix.Ntable.MainWizard
             switch (newValue)
             {
                 case Regular:
-                    Type = QuestionTypesEnum.Single;
+                    Type = Type == QuestionTypesEnum.Quantity ? Type : QuestionTypesEnum.Single;
                     break;
                 case Battery:
                     Type = QuestionTypesEnum.Battery;

@@ -94,6 +94,19 @@ namespace MainWizard.Tests
         }
 
         [Fact]
+        public void AnImportedQuantityQuestionStaysQuantityWhenSavedAndRestored()
+        {
+            var engine = Data.Engine(Raw, Row("QUESTION", "Q4", "Visits", "Quantity"), Row("VARIABLES", "O1", "Visits", "[0 to 9]"));
+            var container = new QuestionsContainer(engine);
+
+            container.Import();
+            container.Save();
+
+            Assert.Equal(QuestionTypesEnum.Quantity, container.Questions.Single().Type);
+            Assert.Equal(QuestionTypesEnum.Quantity, new QuestionsContainer(engine).Questions.Single().Type);
+        }
+
+        [Fact]
         public void CorruptSavedQuestionsAreSkipped()
         {
             var engine = Data.Engine(Raw);
