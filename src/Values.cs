@@ -223,6 +223,7 @@ namespace Teldetix.Ntable.MainWizard
                                 break;
                             case 2:
                                 valueModel.Range.SetValue = cells[i][0];
+                                valueModel.Range.TurnOffAutoFillIfNotEmpty();
                                 break;
                             default:
                                 break;

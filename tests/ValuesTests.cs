@@ -176,6 +176,9 @@ namespace MainWizard.Tests
             Assert.Equal(new[] { "4 to 4", "3 to 4" }, new[] { values.Items[2].Range.Value, values.Items[5].Range.Value });
             Assert.Equal(new double?[] { 3, 2, 1, 2, 1, 2, 1 }, values.Items.Take(7).Select(i => i.Abs));
             Assert.Equal(new[] { 3, 5 }, Enumerable.Range(0, 7).Where(i => values.Items[i].AbsDataStatus.Status == DataStatus.StatusTypes.Error));
+
+            values.Paste(new List<string[]> { new[] { "1 to 4" } }, 0, 2);
+            Assert.Equal("1 to 4", values.Items[0].Range.Value);
         }
 
         [Fact]
