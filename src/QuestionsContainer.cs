@@ -397,9 +397,15 @@ namespace Teldetix.Ntable.MainWizard {
             var newQuestion = new Question(_mainWizardEngine, newSkeleton, recalculate: true);
 
             // The index is read before removal so the replacement takes the old position. The old
-            // question's handlers are not detached here.
+            // question's handlers are detached, as Remove does.
             var index = CurrentIndex;
-            Questions.Remove(CurrentQuestion);
+            var oldQuestion = CurrentQuestion;
+            oldQuestion.IsCurrentChanged -= OnItemIsCurrentChanged;
+            oldQuestion.IsSelectedChanged -= OnItemIsSelectedChanged;
+            oldQuestion.QuestionNumber.ValueChanged -= OnItemQuestionNumberChanged;
+            oldQuestion.RepositionRequest -= Question_RepositionRequest;
+            oldQuestion.TypeChanged -= Question_TypeChanged;
+            Questions.Remove(oldQuestion);
 
             newQuestion.ShowQuestionTypeDropDownOnLoad = false;
             newQuestion.IsCurrentChanged  += OnItemIsCurrentChanged;

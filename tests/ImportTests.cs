@@ -85,10 +85,12 @@ namespace MainWizard.Tests
             container.Questions[1].IsCurrent = true;
             engine.Workbook.SetSourceSheet(new[] { Row("QUESTION", "Q9", "Gender", "Single"), Row("VARIABLES", "Sex", "Sex", "[1 to 2]") });
             engine.Workbook.SelectAllSourceRows();
+            container.Questions[0].QuestionNumber.Value = "Q2";
 
             container.ReImport();
 
-            Assert.Equal(new[] { "Q1", "Q9", "Q3" }, Numbers(container));
+            Assert.Equal(new[] { "Q2", "Q9", "Q3" }, Numbers(container));
+            Assert.All(container.Questions, q => Assert.False(q.QuestionNumber.IsIncorrect));
             Assert.Equal(QuestionTypesEnum.Single, container.Questions[1].Type);
             Assert.Same(container.Questions[1], container.CurrentQuestion);
         }
