@@ -47,13 +47,13 @@ namespace Teldetix.Ntable.MainWizard
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
-            // Adds the bound items to the current selection without clearing what is already
-            // selected; a null array adds nothing.
+            // The selection is replaced by the bound items; a null array leaves it as it is.
             if (e.Property == BindableSelectedItemsProperty && !_flag_OnPropertyChanged && BindableSelectedItems != null)
             {
                 _flag_SelectionChanged = true;
                 try
                 {
+                    SelectedItems.Clear();
                     foreach (string str in BindableSelectedItems)
                     {
                         SelectedItems.Add(str);
