@@ -38,6 +38,7 @@ namespace Teldetix.Ntable.MainWizard {
 
         public void Remove() {
             Info.ValueChanged -= Info_ValueChanged;
+            DictionaryChanged -= OnDictionaryChanged;
             RemoveThisItemRequest?.Invoke(this);
         }
 
