@@ -265,10 +265,10 @@ namespace Teldetix.Ntable.MainWizard
         {
             AddIn.ExecIfPossibleSafeNoMessages(() =>
                                            {
-                                               var result = e.MouseDevice.DirectlyOver as FrameworkElement;
-                                               if (result != null)
+                                               var element = e.MouseDevice.DirectlyOver as FrameworkElement;
+                                               if (element != null)
                                                {
-                                                   var cell = result.Parent as DataGridCell;
+                                                   var cell = element.Parent as DataGridCell;
                                                    if (cell != null)
                                                    {
                                                        for (int i = FirstResultColumn; i < Columns.Count; i++)

@@ -189,7 +189,7 @@ namespace Teldetix.Ntable.MainWizard
             #region main_data_status
 
             // Only a saved status other than the enum default is restored.
-            if (skeleton.MainDataStatus != default(DataStatusEnum))
+            if (skeleton.MainDataStatus != default(DataStatus.StatusTypes))
             {
                 MainDataStatus.Status = skeleton.MainDataStatus;
             }

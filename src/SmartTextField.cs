@@ -99,25 +99,25 @@ namespace Teldetix.Ntable.MainWizard
         {
             if (IsIncorrect)
             {
-                DataStatus.Status = DataStatusEnum.Error;
+                DataStatus.Status = DataStatus.StatusTypes.Error;
                 return;
             }
             if (ErrorIfEmpty && IsEmpty)
             {
-                DataStatus.Status = DataStatusEnum.Error;
+                DataStatus.Status = DataStatus.StatusTypes.Error;
                 return;
             }
             if (WarningIfEmpty && IsEmpty)
             {
-                DataStatus.Status = DataStatusEnum.Warning;
+                DataStatus.Status = DataStatus.StatusTypes.Warning;
                 return;
             }
             if (WarningIfAutoFill && AutoFill && !IsEmpty)
             {
-                DataStatus.Status = DataStatusEnum.Warning;
+                DataStatus.Status = DataStatus.StatusTypes.Warning;
                 return;
             }
-            DataStatus.Status = DataStatusEnum.Ok;
+            DataStatus.Status = DataStatus.StatusTypes.Ok;
         }
 
         public DataStatus DataStatus { get; }

@@ -112,10 +112,10 @@ namespace Teldetix.Ntable.MainWizard
 
             #region analyze_for_code
 
-            int val;
-            if (Code != null && int.TryParse(Code.Value, out val))
+            int code;
+            if (Code != null && int.TryParse(Code.Value, out code))
             {
-                resault = val + " to " + val;
+                resault = code + " to " + code;
             }
 
             #endregion analyze_for_code
@@ -127,19 +127,19 @@ namespace Teldetix.Ntable.MainWizard
                 var text = Label.Value;
                 // Digit groups split by one space are joined first, so "1 000" is read as 1000.
                 text = _valWithSpaceRegex.Replace(text, m => m.Value.Replace(" ", ""));
-                var m1 = _twoValRegex.Match(text);
-                if (m1.Success)
+                var match = _twoValRegex.Match(text);
+                if (match.Success)
                 {
                     // Groups 1 and 2 of _twoValRegex become the lower and upper bound.
-                    resault = m1.Groups[1].Value + " to " + m1.Groups[2].Value;
+                    resault = match.Groups[1].Value + " to " + match.Groups[2].Value;
                 }
                 else
                 {
-                    m1 = _oneValRegex.Match(text);
-                    if (m1.Success)
+                    match = _oneValRegex.Match(text);
+                    if (match.Success)
                     {
                         // Only the first number is used, for example "Age 18" gives "18 to 18".
-                        resault = m1.Value + " to " + m1.Value;
+                        resault = match.Value + " to " + match.Value;
                     }
                 }
             }
@@ -215,7 +215,7 @@ namespace Teldetix.Ntable.MainWizard
                     //ReSharper disable CompareOfFloatsByEqualityOperator
                     Value = Query.Abs == 0d || Query.Abs == null || Abs == null
                         ? //ReSharper restore CompareOfFloatsByEqualityOperator
-                            (double?) null
+                            null
                         : Abs/Query.Abs*100;
                 }
                 catch

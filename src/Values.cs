@@ -149,8 +149,8 @@ namespace Teldetix.Ntable.MainWizard
                     // hold code at index 0, label at 1 and range at 2.
                     var valueModel = Items.Last();
                     valueModel.Query  = Query;
-                    var val = rowStruct[0];
-                    valueModel.Code.SetValue = val.Text;
+                    var code = rowStruct[0];
+                    valueModel.Code.SetValue = code.Text;
                     var range = rowStruct[2];
                     if (!String.IsNullOrWhiteSpace(range.Text))
                     {
@@ -159,8 +159,8 @@ namespace Teldetix.Ntable.MainWizard
                     // A range taken from the sheet loses its auto-fill flag, so FillRangesForOpen
                     // keeps it.
                     valueModel.Range.TurnOffAutoFillIfNotEmpty();
-                    valueModel.CodeBold = val.Bold;
-                    valueModel.CodeItalic = val.Italic;
+                    valueModel.CodeBold = code.Bold;
+                    valueModel.CodeItalic = code.Italic;
                     var label = rowStruct[1];
                     valueModel.Label.SetValue = label.Text;
                     valueModel.LabelBold = label.Bold;
@@ -270,7 +270,7 @@ namespace Teldetix.Ntable.MainWizard
             Query.FillRangeIfNeed(RangesStrings);
             // The item and total work goes to _procCallRecalculate with a 300 ms span on the main
             // thread. The lambda reads Items and Query when it runs, not when it was requested.
-            Action p = () =>
+            Action recalculate = () =>
             {
                 // ToArray takes a snapshot, so a change to Items during an item's recalculation
                 // cannot break the loop.
@@ -279,9 +279,9 @@ namespace Teldetix.Ntable.MainWizard
                     item.Recalculate();
                 }
                 double? absTotal;
-                var typecheckPassed = Query.CheckTotal(RangesStrings, out absTotal);
+                var totalMatches = Query.CheckTotal(RangesStrings, out absTotal);
                 Abs = absTotal;
-                TotalDataStatus.Status = typecheckPassed ? DataStatusType.Success : DataStatusType.Error;
+                TotalDataStatus.Status = totalMatches ? DataStatus.StatusTypes.Success : DataStatus.StatusTypes.Error;
                 // Percent is Abs relative to the query base: an Abs of 45 against a Query.Abs of
                 // 180 gives 25. A zero or missing base yields null instead of a division by zero.
                 if (Query.Abs != 0 && Query.Abs != null)
@@ -294,7 +294,7 @@ namespace Teldetix.Ntable.MainWizard
                 }
                 CheckRoutineForOpen();
             };
-            _procCallRecalculate.ProcExecInMainThreadSafe(p, TimeSpan.FromMilliseconds(300));
+            _procCallRecalculate.ProcExecInMainThreadSafe(recalculate, TimeSpan.FromMilliseconds(300));
         }
 
         string[] RangesStrings
@@ -408,7 +408,7 @@ namespace Teldetix.Ntable.MainWizard
             // agree.
             foreach (ValueItem item in Items)
             {
-                item.AbsDataStatus.Status = DataStatusType.Success;
+                item.AbsDataStatus.Status = DataStatus.StatusTypes.Success;
             }
 
             // Uses the same parent and child grouping as FillRangesForOpen. A child whose Abs
@@ -440,14 +440,14 @@ namespace Teldetix.Ntable.MainWizard
                                 jItem.Abs != null &&
                                 item.Abs != null)
                             {
-                                jItem.AbsDataStatus.Status = DataStatusType.Error;
+                                jItem.AbsDataStatus.Status = DataStatus.StatusTypes.Error;
                                 jItem.AbsDataStatus.Message = "Plausibility check:  this item's value should be equal to or less than its parent's value.";
                             }
                         }
                     }
                     if (item.Abs > childrenSum && item.Abs != null)
                     {
-                        item.AbsDataStatus.Status = DataStatusType.Error;
+                        item.AbsDataStatus.Status = DataStatus.StatusTypes.Error;
                         item.AbsDataStatus.Message = "Plausibility check:  the value of this item should be equal to or less than the sum of its children.";
                     }                                        
                 }

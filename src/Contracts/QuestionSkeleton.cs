@@ -65,7 +65,7 @@ namespace Teldetix.Contracts.Questions
         }
 
         [DataMember]
-        public DataStatusEnum MainDataStatus
+        public DataStatus.StatusTypes MainDataStatus
         {
             get; set;
         }
