@@ -383,7 +383,6 @@ namespace Teldetix.Ntable.MainWizard
                     check = item.CheckTotal(ranges, out total);
                 else
                 {
-                    double? _;
                     item.CheckTotal(ranges, out _);
                 }
             }

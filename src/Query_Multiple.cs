@@ -17,13 +17,11 @@ namespace Teldetix.Ntable.MainWizard
         public Query_Multiple(IMainWizardEngine mainWizardEngine)
             : base(mainWizardEngine)
         {
-            var bs = new SmartTextField() { ErrorIfEmpty = true, WarningIfAutoFill = true };
-            BasisRange = bs;
+            BasisRange = new SmartTextField() { ErrorIfEmpty = true, WarningIfAutoFill = true };
             BasisRange.ValueChanged += BasisRange_ValueChanged;
             MainDataStatus.AddSubStatus(BasisRange.MainDataStatus);
 
-            var vs = new SmartTextField() { ErrorIfEmpty = true, WarningIfAutoFill = true };
-            ValueToCount = vs;
+            ValueToCount = new SmartTextField() { ErrorIfEmpty = true, WarningIfAutoFill = true };
             ValueToCount.ValueChanged += ValueToCount_ValueChanged;
             MainDataStatus.AddSubStatus(ValueToCount.MainDataStatus);
 

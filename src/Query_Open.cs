@@ -146,17 +146,17 @@ namespace Teldetix.Ntable.MainWizard
             AbsMatchingDataStatus.Status = DataStatus.StatusTypes.Notice;
 
 
-            bool b = true;
+            bool hasColumns = true;
             if (SelectedColumns.Length > 0)
                 SelectedColumnsDataStatus.Status = DataStatus.StatusTypes.Notice;
             else {
                 SelectedColumnsDataStatus.Status = DataStatus.StatusTypes.Error;
                 SelectedColumnsDataStatus.Message = "Please, choose columns";
-                b = false;
+                hasColumns = false;
             }
 
             //because it's open question the emptiness of it's self has no sence
-            CanCalculate = b && !Restriction.Query.IsIncorrect;
+            CanCalculate = hasColumns && !Restriction.Query.IsIncorrect;
 
             // Dropping the cache makes LocationsOfAllCells search again against the new Abs.
             _locationsOfAllCells = null;
@@ -300,14 +300,14 @@ namespace Teldetix.Ntable.MainWizard
         public ITabulationResult Calculate(string range, TabulationType type = TabulationType.Sectors)
         {
             if (!CanCalculate) return null;
-            var query = Restriction.Query.IsEmpty ? null : Restriction.Query.Value;
-            return _mainWizardEngine.Tabulation.Calculate(Query, range, query, type);
+            var restriction = Restriction.Query.IsEmpty ? null : Restriction.Query.Value;
+            return _mainWizardEngine.Tabulation.Calculate(Query, range, restriction, type);
         }
         public RowCol[] FindCells(string range)
         {
             if (!CanCalculate) return null;
-            var query = Restriction.Query.IsEmpty ? null : Restriction.Query.Value;
-            return _mainWizardEngine.Tabulation.FindCells(Query, range, query);
+            var restriction = Restriction.Query.IsEmpty ? null : Restriction.Query.Value;
+            return _mainWizardEngine.Tabulation.FindCells(Query, range, restriction);
         }
 
         volatile bool _canCalculate;

@@ -302,14 +302,14 @@ namespace Teldetix.Ntable.MainWizard
         public ITabulationResult Calculate(string range, TabulationType type = TabulationType.Sectors)
         {
             if (!CanCalculate) return null;
-            var query = Restriction.Query.IsEmpty ? null : Restriction.Query.Value;
-            return _mainWizardEngine.Tabulation.Calculate(Query, range, query, type);
+            var restriction = Restriction.Query.IsEmpty ? null : Restriction.Query.Value;
+            return _mainWizardEngine.Tabulation.Calculate(Query, range, restriction, type);
         }
         public RowCol[] FindCells(string range)
         {
             if (!CanCalculate) return null;
-            var query = Restriction.Query.IsEmpty ? null : Restriction.Query.Value;
-            return _mainWizardEngine.Tabulation.FindCells(Query, range, query);
+            var restriction = Restriction.Query.IsEmpty ? null : Restriction.Query.Value;
+            return _mainWizardEngine.Tabulation.FindCells(Query, range, restriction);
         }
 
         volatile bool _canCalculate;
