@@ -142,18 +142,18 @@ internal class AdditionInfoComboBox: Teldetix.Controls.ComboBoxWin8
 	{
 		AddIn.ExecIfPossibleSafeNoMessages(() =>
 		{
-			DependencyObject? dependencyObject = Mouse.DirectlyOver as DependencyObject;
+			DependencyObject? directlyOver = Mouse.DirectlyOver as DependencyObject;
 			if (this._textBox == null || this.IsDropDownOpen)
 			{
 				return;
 			}
 
-			if (dependencyObject != null)
+			if (directlyOver != null)
 			{
-				ScrollBar? scrollBar = dependencyObject.FindParent<ScrollBar>();
+				ScrollBar? scrollBar = directlyOver.FindParent<ScrollBar>();
 				if (scrollBar == null)
 				{
-					TextBox? textBox = dependencyObject.FindParent<TextBox>();
+					TextBox? textBox = directlyOver.FindParent<TextBox>();
 					if (textBox != null && textBox.IsKeyboardFocusWithin)
 					{
 						scrollBar = textBox.FindVisualChild<ScrollBar>();

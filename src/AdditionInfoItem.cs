@@ -23,9 +23,7 @@ namespace Teldetix.Ntable.MainWizard {
 		        LangResource.Changed += () => DictionaryChanged?.Invoke(mainWizardEngine, dict.List);
 	        }
 
-			var goodDictionary = _dictionary[mainWizardEngine];
-
-			Info.PossibleValues = goodDictionary.List;
+			Info.PossibleValues = _dictionary[mainWizardEngine].List;
 
             Info.ValueChanged += Info_ValueChanged;
         }

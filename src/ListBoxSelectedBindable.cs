@@ -54,9 +54,9 @@ namespace Teldetix.Ntable.MainWizard
                 try
                 {
                     SelectedItems.Clear();
-                    foreach (string str in BindableSelectedItems)
+                    foreach (string item in BindableSelectedItems)
                     {
-                        SelectedItems.Add(str);
+                        SelectedItems.Add(item);
                     }
                 }
                 finally

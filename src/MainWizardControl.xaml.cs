@@ -162,9 +162,7 @@ namespace Teldetix.Ntable.MainWizard
                     }
                     // Removal runs only if the user presses OK. If neither branch matched, caption
                     // and message stay null.
-                    var action = new Action(QuestionsContainer.Remove);
-
-                    OverlayMessageBox.ShowMessageOKCancel(this, caption, message, action);
+                    OverlayMessageBox.ShowMessageOKCancel(this, caption, message, QuestionsContainer.Remove);
                 });
         }
 
@@ -212,8 +210,7 @@ namespace Teldetix.Ntable.MainWizard
             if (_mainWizardEngine.IsActiveWorkbookProject && !_mainWizardEngine.CurrentTableIsSource)
             {
                 _mainWizardEngine.JumpToSourceIfCurrentProjectIsActive();
-                var action2 = new Action(actionInternal);
-                OverlayMessageBox.ShowMessageOKCancel(this, "Select source data", "Please select the data range you’d like to transform into a new question and either click ОК or press F3 again.", action2);
+                OverlayMessageBox.ShowMessageOKCancel(this, "Select source data", "Please select the data range you’d like to transform into a new question and either click ОК or press F3 again.", actionInternal);
                 return;
             }
 

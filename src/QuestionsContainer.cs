@@ -17,7 +17,7 @@ namespace Teldetix.Ntable.MainWizard {
             Questions = new ObservableCollection<Question>();
             // Any add, remove, insert or move refreshes all command states, unless a batch
             // operation has set _skipNotifyAll.
-            Questions.CollectionChanged += new NotifyCollectionChangedEventHandler((sender, e) => NotifyAll());
+            Questions.CollectionChanged += (sender, e) => NotifyAll();
             
             this.Imports = new Imports(mainWizardEngine);
 
@@ -72,9 +72,9 @@ namespace Teldetix.Ntable.MainWizard {
 
                 // Every question in the list needs these five handlers. Copy and ReImport attach
                 // the same set, and Remove detaches them, so keep all of these in step.
-                question.IsCurrentChanged += new Action<Question, bool>(OnItemIsCurrentChanged);
-                question.IsSelectedChanged += new Action<bool>(OnItemIsSelectedChanged);
-                question.QuestionNumber.ValueChanged += new Action<string>(OnItemQuestionNumberChanged);
+                question.IsCurrentChanged += OnItemIsCurrentChanged;
+                question.IsSelectedChanged += OnItemIsSelectedChanged;
+                question.QuestionNumber.ValueChanged += OnItemQuestionNumberChanged;
                 question.RepositionRequest += Question_RepositionRequest;
                 question.TypeChanged += Question_TypeChanged;
 
@@ -84,7 +84,7 @@ namespace Teldetix.Ntable.MainWizard {
             finally { _skipNotifyAll = false; }
         }
 
-        private void Question_TypeChanged(QuestionTypesEnum obj) {
+        private void Question_TypeChanged(QuestionTypesEnum newType) {
             this.NotifyPropertyChanged(nameof(CanReImport));
             this.NotifyPropertyChanged(nameof(CanSkipWarnings));
             this.NotifyPropertyChanged(nameof(CanInsertIntoTable));
@@ -362,14 +362,14 @@ namespace Teldetix.Ntable.MainWizard {
             
             Question firstItem = null;
 
-            var impoType = _mainWizardEngine.SourceSettings.GetSelectedImportType();
+            var importType = _mainWizardEngine.SourceSettings.GetSelectedImportType();
 
             foreach (var skeleton in newSkeletons) {
                 var newQuestion = new Question(_mainWizardEngine, skeleton, recalculate: true);
 
                 // The type drop-down is hidden on load when importing several questions, or when
                 // the import type is SourceAndOptions and the question's type is already known.
-                if (newSkeletons.Length > 1 || (impoType == OriginFormat.SourceAndOptions && newQuestion.Type != QuestionTypesEnum.Unknown)) { newQuestion.ShowQuestionTypeDropDownOnLoad = false; }
+                if (newSkeletons.Length > 1 || (importType == OriginFormat.SourceAndOptions && newQuestion.Type != QuestionTypesEnum.Unknown)) { newQuestion.ShowQuestionTypeDropDownOnLoad = false; }
 
                 if (firstItem == null) { firstItem = newQuestion; }
 
